@@ -97,9 +97,9 @@ namespace XNAsteroids
             smallTextFont = Content.Load<SpriteFont>("HUDFont");
             largeTextFont = Content.Load<SpriteFont>("Level");
 
-            GraphicsDevice.RenderState.CullMode = CullMode.CullClockwiseFace;
+            GraphicsDevice.RasterizerState = RasterizerState.CullClockwise;
 
-            basicEffect = new BasicEffect(GraphicsDevice, null)
+            basicEffect = new BasicEffect(GraphicsDevice)
             {
                 Projection = Matrix.CreateOrthographicOffCenter(0, ScreenWidth, 0, ScreenHeight, 0, -1),
             };
@@ -210,9 +210,9 @@ namespace XNAsteroids
 
         private void DrawText(GameTime gameTime)
         {
-            // SaveState restores the device render states after End, so the sprite batch does not
-            // disturb the 3D drawing that follows.
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+            // The sprite batch leaves its own render states behind after End, so the clockwise
+            // culling that LoadContent sets is set again for the 3D drawing that follows.
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 
             if (remainingLives > 0)
             {
@@ -230,6 +230,7 @@ namespace XNAsteroids
                 DrawFinalScoreString();
             }
             spriteBatch.End();
+            GraphicsDevice.RasterizerState = RasterizerState.CullClockwise;
 
             starField.Draw(gameTime);
         }
@@ -265,40 +266,32 @@ namespace XNAsteroids
 
         private void DrawExplosion()
         {
-            explosionBasicEffect.Begin(SaveStateMode.SaveState);
             explosionBasicEffect.World = Matrix.CreateScale(explosionScale) * Matrix.CreateTranslation(starShip.Position);
-            GraphicsDevice.VertexDeclaration = new VertexDeclaration(GraphicsDevice, VertexPositionTexture.VertexElements);
 
-            GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            // Additive blending (One/One) means dark texels of the explosion texture add almost
-            // nothing to the image behind them.
-            GraphicsDevice.RenderState.SourceBlend = Blend.One;
-            GraphicsDevice.RenderState.DestinationBlend = Blend.One;
+            // Additive blending means dark texels of the explosion texture add almost nothing to
+            // the image behind them.
+            GraphicsDevice.BlendState = BlendState.Additive;
 
             foreach (var pass in explosionBasicEffect.CurrentTechnique.Passes)
             {
-                pass.Begin();
-                // A four-vertex triangle fan draws two triangles. The quad is wound
+                pass.Apply();
+                // A four-vertex triangle strip draws two triangles. The quad is wound
                 // counterclockwise with Y up, so it is not removed by the clockwise culling set in
                 // LoadContent.
-                GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleFan, explosionModel, 0, explosionModel.Length - 2);
-                pass.End();
+                GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, explosionModel, 0, explosionModel.Length - 2);
             }
 
-            GraphicsDevice.RenderState.AlphaBlendEnable = false;
-            explosionBasicEffect.End();
+            GraphicsDevice.BlendState = BlendState.Opaque;
         }
 
         private void DrawVertices()
         {
-            var offsetedEffect = (BasicEffect)basicEffect.Clone(GraphicsDevice);
+            var offsetedEffect = (BasicEffect)basicEffect.Clone();
             offsetedEffect.VertexColorEnabled = true;
-            GraphicsDevice.VertexDeclaration = new VertexDeclaration(GraphicsDevice, VertexPositionColor.VertexElements);
 
-            offsetedEffect.Begin(SaveStateMode.SaveState);
             foreach (var pass in offsetedEffect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
                 asteroids.ForEach(a =>
                 {
@@ -317,14 +310,12 @@ namespace XNAsteroids
                 DrawDirectionAndSpeed(starShip);
 
                 DrawAccelaration();
-
-                pass.End();
             }
         }
 
         private void DrawBoundingSphere(BoundingSphere boundingSphere)
         {
-            (GraphicsDevice).DrawUserPrimitives(PrimitiveType.PointList, GetVertices(boundingSphere).ToArray(), 0, GetVertices(boundingSphere).Count);
+            (GraphicsDevice).DrawUserPrimitives(PrimitiveType.LineStrip, GetVertices(boundingSphere).ToArray(), 0, GetVertices(boundingSphere).Count - 1);
         }
 
         private void DrawDirectionAndSpeed(SpaceObject spaceObject)
@@ -377,7 +368,7 @@ namespace XNAsteroids
         {
             Components.Remove(starShip);
 
-            starShip = new StarShip(this, new Vector3(ScreenWidth * .5f, ScreenHeight * .5f, 0), (BasicEffect)basicEffect.Clone(GraphicsDevice))
+            starShip = new StarShip(this, new Vector3(ScreenWidth * .5f, ScreenHeight * .5f, 0), (BasicEffect)basicEffect.Clone())
             {
                 Heading = Vector3.UnitY,
                 Speed = Vector3.Zero
@@ -392,7 +383,7 @@ namespace XNAsteroids
         {
             Components.Remove(starField);
 
-            starField = new StarField(this, (BasicEffect)basicEffect.Clone(GraphicsDevice));
+            starField = new StarField(this, (BasicEffect)basicEffect.Clone());
 
             starField.Initialize();
 
@@ -406,12 +397,12 @@ namespace XNAsteroids
             {
                 new VertexPositionTexture(new Vector3(-.5f, .5f, 0), new Vector2(0, 0)),
                 new VertexPositionTexture(new Vector3(-.5f, -.5f, 0), new Vector2(0, 1)),
-                new VertexPositionTexture(new Vector3(.5f, -.5f, 0), new Vector2(1, 1)),
                 new VertexPositionTexture(new Vector3(.5f, .5f, 0), new Vector2(1, 0)),
+                new VertexPositionTexture(new Vector3(.5f, -.5f, 0), new Vector2(1, 1)),
             };
 
             // init effect
-            explosionBasicEffect = (BasicEffect)basicEffect.Clone(GraphicsDevice);
+            explosionBasicEffect = (BasicEffect)basicEffect.Clone();
             explosionBasicEffect.Texture = Content.Load<Texture2D>("explode");
             explosionBasicEffect.TextureEnabled = true;
         }
@@ -439,7 +430,7 @@ namespace XNAsteroids
                 angle = (float)(random.NextDouble() * 360) * (random.Next(0, 2) % 2 == 0 ? -1 : 1);
                 var velocity = new Vector3(random.Next(-10, 10), random.Next(-10, 10), starShip.Position.Z);
 
-                var asteroid = new Asteroid(this, position, radius, (BasicEffect)basicEffect.Clone(GraphicsDevice))
+                var asteroid = new Asteroid(this, position, radius, (BasicEffect)basicEffect.Clone())
                 {
                     Angle = angle,
                     Speed = velocity
@@ -575,7 +566,7 @@ namespace XNAsteroids
 
         private void FireProjectile()
         {
-            var projectile = new Projectile(this, starShip.Position, (BasicEffect)basicEffect.Clone(GraphicsDevice))
+            var projectile = new Projectile(this, starShip.Position, (BasicEffect)basicEffect.Clone())
             {
                 Speed = starShip.Heading * (starShip.Speed.Length() + 500)
             };
@@ -640,11 +631,11 @@ namespace XNAsteroids
             // direction.
             return new[]
             {
-                new Asteroid(this, asteroid.Position + XVec * delta, asteroid.Radius * .66f, (BasicEffect)basicEffect.Clone(GraphicsDevice))
+                new Asteroid(this, asteroid.Position + XVec * delta, asteroid.Radius * .66f, (BasicEffect)basicEffect.Clone())
                 {
                     Speed = asteroid.Speed.Length() * -XVec
                 },
-                new Asteroid(this, asteroid.Position + effective.Direction * delta, asteroid.Radius * .33f, (BasicEffect)basicEffect.Clone(GraphicsDevice))
+                new Asteroid(this, asteroid.Position + effective.Direction * delta, asteroid.Radius * .33f, (BasicEffect)basicEffect.Clone())
                 {
                     Speed = asteroid.Speed.Length() * effective.Direction
                 }
@@ -655,7 +646,7 @@ namespace XNAsteroids
         {
             var vertices = new List<VertexPositionColor>();
 
-            // This produces 18 points, one every 20 degrees, drawn as a point list outline in the
+            // This produces 18 points, one every 20 degrees, drawn as a line strip outline in the
             // sphere's plane.
             for (var i = 0; i < 360; i += 20)
             {
