@@ -315,7 +315,7 @@ namespace XNAsteroids
 
         private void DrawBoundingSphere(BoundingSphere boundingSphere)
         {
-            (GraphicsDevice).DrawUserPrimitives(PrimitiveType.LineStrip, GetVertices(boundingSphere).ToArray(), 0, GetVertices(boundingSphere).Count - 1);
+            (GraphicsDevice).DrawUserPrimitives(PrimitiveType.PointList, GetVertices(boundingSphere).ToArray(), 0, GetVertices(boundingSphere).Count);
         }
 
         private void DrawDirectionAndSpeed(SpaceObject spaceObject)
@@ -646,7 +646,7 @@ namespace XNAsteroids
         {
             var vertices = new List<VertexPositionColor>();
 
-            // This produces 18 points, one every 20 degrees, drawn as a line strip outline in the
+            // This produces 18 points, one every 20 degrees, drawn as a point list outline in the
             // sphere's plane.
             for (var i = 0; i < 360; i += 20)
             {

@@ -11,7 +11,6 @@ namespace XNAsteroids.GameObjects.SpaceObjects
 
         private readonly BasicEffect effect;
         private readonly Random random = new Random();
-        // Each star is a line one unit long, the smallest that a line list draws.
         private VertexPositionColor[] stars;
 
         public StarField(Game game, BasicEffect effect)
@@ -23,13 +22,9 @@ namespace XNAsteroids.GameObjects.SpaceObjects
         public override void Initialize()
         {
             var viewport = GraphicsDevice.Viewport;
-            stars = new VertexPositionColor[STAR_COUNT * 2];
-            for (var i = 0; i < stars.Length; i += 2)
-            {
-                var position = new Vector3(random.Next(0, viewport.Width), random.Next(0, viewport.Height), 0);
-                stars[i] = new VertexPositionColor(position, Color.White);
-                stars[i + 1] = new VertexPositionColor(position + Vector3.UnitX, Color.White);
-            }
+            stars = new VertexPositionColor[STAR_COUNT];
+            for (var i = 0; i < stars.Length; i++)
+                stars[i] = new VertexPositionColor(new Vector3(random.Next(0, viewport.Width), random.Next(0, viewport.Height), 0), Color.White);
 
             base.Initialize();
         }
@@ -39,7 +34,7 @@ namespace XNAsteroids.GameObjects.SpaceObjects
             foreach (var pass in effect.CurrentTechnique.Passes)
             {
                 pass.Apply();
-                GraphicsDevice.DrawUserPrimitives(PrimitiveType.LineList, stars, 0, STAR_COUNT);
+                GraphicsDevice.DrawUserPrimitives(PrimitiveType.PointList, stars, 0, STAR_COUNT);
             }
         }
     }
