@@ -598,7 +598,7 @@ namespace XNAsteroids
             {
                 Projectile = projectile,
                 Asteroids = asteroids.Where(a => a.HitTest(projectile)).ToList()
-            }).Where(arg => arg.Asteroids.Count > 0);
+            }).Where(arg => arg.Asteroids.Count > 0).ToList();
 
             itemsToRemove.ForEach(arg => arg.Asteroids.ForEach(asteroid => SplitAsteroid(asteroid, arg.Projectile, gameTime)
                 .ForEach(newAsteroid =>
@@ -628,7 +628,7 @@ namespace XNAsteroids
             // The hit rock splits into pieces of 0.66 and 0.33 of its radius, both keeping the
             // parent's speed magnitude. The larger piece is moved one frame's travel away from the
             // projectile and heads back toward it; the smaller one continues along the shot's
-            // direction.
+            // direction. A piece smaller than the smallest starting rock is not made.
             return new[]
             {
                 new Asteroid(this, asteroid.Position + XVec * delta, asteroid.Radius * .66f, (BasicEffect)basicEffect.Clone())
@@ -639,7 +639,7 @@ namespace XNAsteroids
                 {
                     Speed = asteroid.Speed.Length() * effective.Direction
                 }
-            };
+            }.Where(a => a.Radius >= MIN_ASTEROID_RADIUS);
         }
 
         private static List<VertexPositionColor> GetVertices(BoundingSphere boundingSphere)

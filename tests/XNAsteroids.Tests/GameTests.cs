@@ -88,6 +88,18 @@ namespace XNAsteroids.Tests
             return rock;
         }
 
+        // Fires a shot and places it 10 units from the centre of a still rock of the given radius.
+        private Asteroid Shoot(float radius)
+        {
+            Hold(Keys.Space);
+            Frames(1);
+            Hold();
+            var rock = PlaceRock(new Vector3(100, 100, 0), radius);
+            Shots.Single().Position = new Vector3(100, 90, 0);
+            Frames(1);
+            return rock;
+        }
+
         [Fact]
         public void StartShowsTheBannerThenTenRocksClearOfTheShip()
         {
@@ -166,19 +178,19 @@ namespace XNAsteroids.Tests
         public void AShotSplitsARockAndScoresSixtyLessItsRadius()
         {
             PassBanner();
-            // The shot is checked every 16.67 units from the ship; it meets this rock 36 units
-            // from its centre, outside the larger piece, which then stays.
-            var rock = PlaceRock(centre + new Vector3(0, 86, 0), 40);
 
-            Hold(Keys.Space);
-            Frames(1);
-            Hold();
-            Frames(3);
-
+            // The shot stands on both pieces, and they stay.
+            var rock = Shoot(40);
             Assert.Equal(20L, Get<long>("score"));
             Assert.Equal(0, Shots.Count);
             Assert.DoesNotContain(rock, Rocks);
             Assert.Equal(new[] { 13.2f, 26.4f }, Rocks.Select(r => (float)Math.Round(r.Radius, 1)).OrderBy(r => r));
+
+            // Pieces smaller than the smallest starting rock, 10, are not made.
+            Thread.Sleep(150);
+            Shoot(14);
+            Assert.Equal(66L, Get<long>("score"));
+            Assert.Equal(0, Rocks.Count);
         }
 
         [Fact]
