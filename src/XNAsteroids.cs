@@ -154,8 +154,6 @@ namespace XNAsteroids
             if (!starShipDestroyed)
                 UpdateStarship(gameTime, keyboardState);
 
-            projectiles.Update(gameTime);
-
             if (!starShipDestroyed)
             {
                 // The firing interval is measured on the wall clock, not game time: at most one

@@ -158,7 +158,7 @@ namespace XNAsteroids.Tests
         public void SpaceFiresAlongTheHeadingAtMostEvery150Ms()
         {
             PassBanner();
-            PlaceRock(new Vector3(50, 50, 0), 20);
+            var rock = PlaceRock(new Vector3(50, 50, 0), 20);
 
             Hold(Keys.Space);
             Frames(1);
@@ -166,8 +166,12 @@ namespace XNAsteroids.Tests
             Assert.Equal(Vector3.UnitY * 500, shot.Speed);
             Assert.True(Vector3.Distance(centre, shot.Position) < 10);
 
+            // A shot moves once a frame, as far as a rock of its speed.
+            rock.Speed = shot.Speed;
+            var apart = shot.Position - rock.Position;
             Frames(1);
             Assert.Equal(1, Shots.Count);
+            Assert.True(Vector3.Distance(apart, shot.Position - rock.Position) < .01f);
 
             Thread.Sleep(150);
             Frames(1);
