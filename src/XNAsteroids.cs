@@ -13,6 +13,7 @@ namespace XNAsteroids
         private const int MIN_ASTEROID_RADIUS = 10;
         private const int MAX_ASTEROID_RADIUS = 50;
         private const int INITIAL_ASTEROID_COUNT = 10;
+        private const int MAX_ASTEROID_PLACEMENT_ATTEMPTS = 10000;
         private const float DEFAULT_LEVEL_STRING_SHOWTIME = 1.5f;
 
         private const float MIN_EXPLOSION_SCALE = 5;
@@ -410,9 +411,9 @@ namespace XNAsteroids
             asteroids.Clear();
 
             // This uses rejection sampling: a position that overlaps the ship or an existing rock
-            // is discarded and drawn again, with no attempt limit, until asteroidCount rocks are
-            // placed.
-            for (var i = 0; asteroids.Count < asteroidCount; i++)
+            // is discarded and drawn again until asteroidCount rocks are placed, or, when a wave
+            // is larger than fits on the screen, until the attempts run out.
+            for (var i = 0; asteroids.Count < asteroidCount && i < MAX_ASTEROID_PLACEMENT_ATTEMPTS; i++)
             {
                 // The upper bound of Random.Next is exclusive, so radii fall in 10..49 and
                 // velocity components fall in -10..9.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -235,6 +236,12 @@ namespace XNAsteroids.Tests
 
             PassBanner();
             Assert.Equal(23, Rocks.Count);
+
+            // Level 5 asks for 294 rocks, more than fit: as many as fit come.
+            Set("asteroidCount", 294);
+            var placing = Task.Run(() => typeof(XNAsteroids).GetMethod("InitializeAsteroids", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, null));
+            Assert.True(placing.Wait(TimeSpan.FromSeconds(10)));
+            Assert.InRange(Rocks.Count, 100, 293);
         }
 
         [Fact]
