@@ -310,6 +310,8 @@ namespace XNAsteroids
 
                 DrawAccelaration();
             }
+
+            offsetedEffect.Dispose();
         }
 
         private void DrawBoundingSphere(BoundingSphere boundingSphere)
