@@ -285,10 +285,10 @@ namespace XNAsteroids
 
         private void DrawVertices()
         {
-            var offsetedEffect = (BasicEffect)basicEffect.Clone();
-            offsetedEffect.VertexColorEnabled = true;
+            var hintEffect = (BasicEffect)basicEffect.Clone();
+            hintEffect.VertexColorEnabled = true;
 
-            foreach (var pass in offsetedEffect.CurrentTechnique.Passes)
+            foreach (var pass in hintEffect.CurrentTechnique.Passes)
             {
                 pass.Apply();
 
@@ -311,12 +311,12 @@ namespace XNAsteroids
                 DrawAccelaration();
             }
 
-            offsetedEffect.Dispose();
+            hintEffect.Dispose();
         }
 
         private void DrawBoundingSphere(BoundingSphere boundingSphere)
         {
-            (GraphicsDevice).DrawUserPrimitives(PrimitiveType.PointList, GetVertices(boundingSphere).ToArray(), 0, GetVertices(boundingSphere).Count);
+            GraphicsDevice.DrawUserPrimitives(PrimitiveType.PointList, GetVertices(boundingSphere).ToArray(), 0, GetVertices(boundingSphere).Count);
         }
 
         private void DrawDirectionAndSpeed(SpaceObject spaceObject)
@@ -623,8 +623,8 @@ namespace XNAsteroids
             // number.
             score += Convert.ToInt32(50 - asteroid.Radius + 10);
 
-            var effective = new Ray(projectile.Position, Vector3.Normalize(projectile.Speed));
-            var XVec = Vector3.Normalize(asteroid.Position - projectile.Position);
+            var projectileRay = new Ray(projectile.Position, Vector3.Normalize(projectile.Speed));
+            var awayFromProjectile = Vector3.Normalize(asteroid.Position - projectile.Position);
             var delta = asteroid.Speed.Length() * (float)gameTime.ElapsedGameTime.TotalSeconds;
             // The hit rock splits into pieces of 0.66 and 0.33 of its radius, both keeping the
             // parent's speed magnitude. The larger piece is moved one frame's travel away from the
@@ -632,13 +632,13 @@ namespace XNAsteroids
             // direction. A piece smaller than the smallest starting rock is not made.
             return new[]
             {
-                new Asteroid(this, asteroid.Position + XVec * delta, asteroid.Radius * .66f, (BasicEffect)basicEffect.Clone())
+                new Asteroid(this, asteroid.Position + awayFromProjectile * delta, asteroid.Radius * .66f, (BasicEffect)basicEffect.Clone())
                 {
-                    Speed = asteroid.Speed.Length() * -XVec
+                    Speed = asteroid.Speed.Length() * -awayFromProjectile
                 },
-                new Asteroid(this, asteroid.Position + effective.Direction * delta, asteroid.Radius * .33f, (BasicEffect)basicEffect.Clone())
+                new Asteroid(this, asteroid.Position + projectileRay.Direction * delta, asteroid.Radius * .33f, (BasicEffect)basicEffect.Clone())
                 {
-                    Speed = asteroid.Speed.Length() * effective.Direction
+                    Speed = asteroid.Speed.Length() * projectileRay.Direction
                 }
             }.Where(a => a.Radius >= MIN_ASTEROID_RADIUS);
         }
