@@ -454,7 +454,7 @@ namespace XNAsteroids
             remainingLives = 5;
             currentLevel = 1;
 
-            remainingLevelShowTime = TimeSpan.FromSeconds(1.5f);
+            remainingLevelShowTime = TimeSpan.FromSeconds(DEFAULT_LEVEL_STRING_SHOWTIME);
 
             InitializeAsteroids();
 
@@ -621,7 +621,7 @@ namespace XNAsteroids
             // Smaller rocks score more: 60 minus the radius, so radius 10 gives 50 points and
             // radius 49 gives 11. Convert.ToInt32 rounds a fractional radius to the nearest whole
             // number.
-            score += Convert.ToInt32(50 - asteroid.Radius + 10);
+            score += Convert.ToInt32(MAX_ASTEROID_RADIUS - asteroid.Radius + MIN_ASTEROID_RADIUS);
 
             var projectileRay = new Ray(projectile.Position, Vector3.Normalize(projectile.Speed));
             var awayFromProjectile = Vector3.Normalize(asteroid.Position - projectile.Position);
