@@ -420,15 +420,14 @@ namespace XNAsteroids
                 // The upper bound of Random.Next is exclusive, so radii fall in 10..49 and
                 // velocity components fall in -10..9.
                 var radius = random.Next(MIN_ASTEROID_RADIUS, MAX_ASTEROID_RADIUS);
-                float angle;
 
                 var position = new Vector3(random.Next(0, ScreenWidth), random.Next(0, ScreenHeight), 0);
 
                 var asteroidSphere = new BoundingSphere(position, radius);
-                if (starShip.BoundingSphere.Intersects(asteroidSphere) || asteroids.Any(a => new BoundingSphere(a.Position, a.Radius).Intersects(asteroidSphere)))
+                if (starShip.BoundingSphere.Intersects(asteroidSphere) || asteroids.Any(a => a.BoundingSphere.Intersects(asteroidSphere)))
                     continue;
 
-                angle = (float)(random.NextDouble() * 360) * (random.Next(0, 2) % 2 == 0 ? -1 : 1);
+                var angle = (float)(random.NextDouble() * 360) * (random.Next(0, 2) == 0 ? -1 : 1);
                 var velocity = new Vector3(random.Next(-10, 10), random.Next(-10, 10), starShip.Position.Z);
 
                 var asteroid = new Asteroid(this, position, radius, (BasicEffect)basicEffect.Clone())
@@ -609,7 +608,7 @@ namespace XNAsteroids
                 })
                 ));
 
-            itemsToRemove.ToList().ForEach(p =>
+            itemsToRemove.ForEach(p =>
             {
                 projectiles.Remove(p.Projectile);
                 p.Asteroids.ForEach(a => asteroids.Remove(a));
